@@ -24,7 +24,7 @@ namespace Env
         public GameObject River; // Voda
         public GameObject River1; // Voda
 
-        public JWT_Main JWT_data;
+        public JWT JWT_data;
         public TimestampConverter TimeDatumRequest_data;
 
         /// <summary>

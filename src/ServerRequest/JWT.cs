@@ -49,6 +49,10 @@ namespace ServerRequest
         public DateTime sunriseDateTime;
         public DateTime sunsetDateTime; 
 
+        public bool summerspring;
+        public bool autumn;
+        public bool winter;
+
         private string accessToken;
         private string refreshToken;
         private string JWT_Token;

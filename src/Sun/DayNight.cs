@@ -14,7 +14,7 @@ namespace Sun
         [SerializeField]
         public Light Sun;
 
-        public JWT_Main JWT_data;
+        public JWT JWT_data;
         public TimestampConverter TimeDatumRequest_data;
 
         public Env.Enviroment Env;
