@@ -309,9 +309,7 @@ namespace Env
 
                 Wind_Direction_TREE = (Wind_Direction_TREE - 120f + 360f) % 360f;
 
-                // Rotate adds to the current rotation, so each call turns the tree wind object
-                // further instead of setting an absolute heading.
-                WindTreeObject.transform.Rotate(0, Wind_Direction_TREE, 0);
+                WindTreeObject.transform.rotation = Quaternion.Euler(0, Wind_Direction_TREE, 0);
 
                 // SkyLux
 
@@ -327,13 +325,13 @@ namespace Env
 
                 // Must run after SunIntensity and CloudsCoverage are set, because DayNight reads
                 // them from this component.
+                DayNight.gameObject.GetComponent<DayNight>().ChangeSunSettings();
                 DayNight.gameObject.GetComponent<DayNight>().SunParametreSettings();
             }
         }
 
         /// <summary>
-        /// Refresh version of StartHeight using TimeDatumRequest_data. Here TuneUnderWater is
-        /// neither shown nor hidden, only moved.
+        /// Refresh version of StartHeight using TimeDatumRequest_data.
         /// </summary>
         public void UpgradeHeightAfterCall()
         {
@@ -349,6 +347,7 @@ namespace Env
                 if (count >= 37)
                 {
                     Tune.SetActive(false);
+                    TuneUnderWater.SetActive(false);
                     River1.SetActive(false);
                     River.SetActive(true);
                     River.transform.position = new Vector3(River.transform.position.x, newYValue, River.transform.position.z);
@@ -361,6 +360,7 @@ namespace Env
                     River1.transform.position = new Vector3(River1.transform.position.x, newYValue, River1.transform.position.z);
 
                     Tune.SetActive(true);
+                    TuneUnderWater.SetActive(true);
 
                     dist_rel = TimeDatumRequest_data.dist_relValue;
                     float T_YValue = T_startY + dist_rel * T_step;
@@ -494,7 +494,7 @@ namespace Env
 
                 Wind_Direction_TREE = (Wind_Direction_TREE - 120f + 360f) % 360f;
 
-                WindTreeObject.transform.Rotate(0, Wind_Direction_TREE, 0);
+                WindTreeObject.transform.rotation = Quaternion.Euler(0, Wind_Direction_TREE, 0);
 
                 // SkyLux
 

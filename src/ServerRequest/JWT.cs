@@ -257,6 +257,13 @@ namespace ServerRequest
                     // The displayed record time comes from the pond-level series alone. The other
                     // sensors do not update it.
                     TimeStampMillis = response.dist_rel[0].ts; 
+                    // The season flags that DayNight reads follow the record's local month and
+                    // day, with the ranges that TimestampConverter uses.
+                    DateTime recordDate = DateTimeOffset.FromUnixTimeMilliseconds(TimeStampMillis).LocalDateTime;
+                    int monthDayValue = recordDate.Month * 100 + recordDate.Day;
+                    summerspring = monthDayValue >= 322 && monthDayValue <= 921;
+                    autumn = monthDayValue >= 922 && monthDayValue <= 1202;
+                    winter = !summerspring && !autumn;
 
                     console.LogMessage("Výška hladiny tůně: " + dist_relValue.ToString() + " cm");
                     console.LogMessage("Půdní vlhkost: " + soil_humValue.ToString() + " %");
@@ -351,9 +358,9 @@ namespace ServerRequest
             }
         }
         /// <summary>
-        /// Reads the weather values (cloud cover, wind speed, precipitation) from the third entity
-        /// view. Unlike the other two readers, it writes nothing to the console and has no branch
-        /// for a 500.
+        /// Reads the weather values (cloud cover, wind speed and direction, precipitation, snow,
+        /// sunrise and sunset) from the third entity view. Unlike the other two readers, it writes
+        /// nothing to the console and has no branch for a 500.
         /// </summary>
         private IEnumerator GetDataFromSenzor3()
         {
@@ -377,6 +384,12 @@ namespace ServerRequest
                     CloudsCoverage = float.Parse(response.clouds[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
                     Wind_Speed = float.Parse(response.wind_spd[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
                     Rain = float.Parse(response.precip[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
+                    Wind_Direction = float.Parse(response.wind_dir[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
+                    Snow = float.Parse(response.snow[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
+                    sunriseDateTime = DateTime.ParseExact(response.sunrise[0].value, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+                    sunsetDateTime = DateTime.ParseExact(response.sunset[0].value, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+                    Sunrise = sunriseDateTime.ToString("HH:mm");
+                    Sunset = sunsetDateTime.ToString("HH:mm");
                     StatisticsUpdate();
                     ScheduleRefresh();
                 }
