@@ -29,7 +29,10 @@ public static class Scenes
         camera.AddComponent<RotationCamera>().target = new GameObject("Target").transform;
     }
 
-    public static void MainScene()
+    /// <summary>
+    /// The main scene; the video scene is the same with VideoJWT in TimestampConverter's place.
+    /// </summary>
+    public static void MainScene(bool video = false)
     {
         JWT jwt = Jwt();
         TerrainLayer[] grass = { new TerrainLayer { name = "Grass" } };
@@ -53,7 +56,7 @@ public static class Scenes
         Enviroment env = new GameObject("Enviroment").AddComponent<Enviroment>();
         DayNight dayNight = new GameObject("DayNight").AddComponent<DayNight>();
         GameObject timeObject = new GameObject("TimestampConverter");
-        TimestampConverter time = timeObject.AddComponent<TimestampConverter>();
+        TimestampConverter time = video ? timeObject.AddComponent<VideoJWT>() : timeObject.AddComponent<TimestampConverter>();
 
         env.PalleteWithout = grass;
         env.PalleteWithSnow = snow;

@@ -72,7 +72,7 @@ namespace TimeDatumRequest
         public float Visibility;
 
         [SerializeField] 
-        private Volume volume;
+        protected Volume volume;
         public WhiteBalance whiteBalance;
 
         private string accessToken;
@@ -645,7 +645,7 @@ namespace TimeDatumRequest
             Message.SetActive(true);
         }
 
-        private void ShowDatum()
+        protected void ShowDatum()
         {
             // The DateTime taken from a zero-offset DateTimeOffset has Unspecified kind.
             // ToLocalTime treats that as UTC, so the shown time is the machine's local time.

@@ -14,91 +14,29 @@ using Debug = UnityEngine.Debug;
 
 namespace TimeDatumRequest
 {
-    public class VideoJWT : MonoBehaviour
+    /// <summary>
+    /// Replays the hours from 12 Dec 2023 to 20 Jan 2024 into the fields of TimestampConverter that
+    /// Enviroment and DayNight read.
+    /// </summary>
+    public class VideoJWT : TimestampConverter
     {
-        public Env.Enviroment Env;
-
         private string loginUrl = "https://telemetry.example:443/api/auth/login";
         private string jsonRequestBody = "{\"username\": \"video.user@example.com\", \"password\": \"YOUR_PASSWORD\"}";
-        public bool checkJWT = true;
-
-        /// <summary>
-        /// These are static, so every instance shares one window. The GET coroutines read them only
-        /// when they start, after the login returns, not when the hour was chosen.
-        /// </summary>
-        public static long startTs;
-        public static long endTs;
-        public static long startTss;
-        public static long endTss;
-
-        public TMP_Text Statistics_Text;
-        public TMP_Text StatisticsWeather_Text;
-
-        public TMP_Text Datum;
-        public TMP_Text DatumWeather;
-
-        public bool winter;
-        public bool autumn;
-        public bool summerspring;
-
 
         #region Float values
-        public float dist_relValue;
         private float soil_humValue;
         private float hum_airValue;
         private float temp_airValue;
         private float temp_1Value;
         private float temp_2Value;
         private float temp_3Value;
-        public float stavValue;
         #endregion
-
-        #region Meteo values
-        public long TimeStampMillis;
-        public float CloudsCoverage;
-        public float Wind_Direction;
-        public float Wind_Speed;
-        public float Rain;
-        public float Snow;
-        public string Sunrise;
-        public string Sunset;
-        public string ActTime;
-        public DateTime sunriseDateTime;
-        public DateTime sunsetDateTime;
-        #endregion
-
-        public GameObject WinterTerrain;
-        public GameObject AutumnTerrain;
-        public Terrain MainTerrain;
-
-        #region Day / Night System
-        public Sun.DayNight DayNight;
-        #endregion
-
-        #region Error
-        public GameObject Error;
-        public GameObject CatchError;
-        public GameObject CatchErrorDatum;
-        #endregion
-
-        #region Others     
-
-        public float Visibility;
-        [SerializeField]
-        Volume volume;
-        public WhiteBalance whiteBalance;
-        #endregion
-
 
         #region Main_Function
         string accessToken; // Uložení získaného tokenu
         string refreshToken;
 
         string JWT_Token;
-
-        public bool Senzor1Data;
-        public bool Senzor2Data;
-        public bool Services3Data;
 
         void Start()
         {
@@ -150,6 +88,10 @@ namespace TimeDatumRequest
                 // The window is exactly one hour. Example: startTs 1702364400000 gives endTs
                 // 1702368000000.
                 endTs = startTs + 3600 * 1000;
+
+                // The weather request reads startTss and endTss: the same window.
+                startTss = startTs;
+                endTss = endTs;
 
                 Debug.Log("startTs: " + startTs.ToString());
                 Debug.Log("endTs: " + endTs.ToString());
@@ -319,6 +261,8 @@ namespace TimeDatumRequest
                         // The timestamp shown is taken from dist_rel alone, so the other keys may
                         // belong to slightly different moments within the same hour.
                         TimeStampMillis = telemetryResponse.dist_rel[0].ts;
+                        // Sets dateTime, which DayNight.ChangeSunSettingsUpdate reads.
+                        ShowDatum();
                     }
                 }
                 catch (ArgumentOutOfRangeException)
@@ -433,53 +377,6 @@ namespace TimeDatumRequest
                 }
             }
         }
-
-        #region Serialized Objects
-
-        /// <summary>
-        /// Field names must match the JSON keys exactly, because JsonUtility maps by field name. A
-        /// key that is absent from a response leaves its list unfilled for that request.
-        /// </summary>
-        [System.Serializable]
-        public class TelemetryResponse
-        {
-            public List<TelemetryData> dist_rel;
-            public List<TelemetryData> hum_air;
-            public List<TelemetryData> soil_hum;
-            public List<TelemetryData> temp_air;
-            public List<TelemetryData> temp_1;
-            public List<TelemetryData> temp_2;
-            public List<TelemetryData> temp_3;
-            public List<TelemetryData> ts;
-            public List<TelemetryData> stav;
-            public List<TelemetryData> clouds;
-            public List<TelemetryData> wind_dir;
-            public List<TelemetryData> wind_spd;
-            public List<TelemetryData> precip;
-            public List<TelemetryData> snow;
-            public List<TelemetryData> sunrise;
-            public List<TelemetryData> sunset;
-            public List<TelemetryData> vis;
-        }
-
-        [System.Serializable]
-        public class TelemetryData
-        {
-            /// <summary>
-            /// ts is the sample time in Unix milliseconds. The value arrives as a string and is
-            /// parsed with the invariant culture, so "." is always the decimal separator.
-            /// </summary>
-            public long ts;
-            public string value;
-        }
-
-        [System.Serializable]
-        public class TokenResponse
-        {
-            public string token;
-            public string refreshToken;
-        }
-        #endregion
 
         #endregion
     }
