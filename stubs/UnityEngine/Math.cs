@@ -100,7 +100,7 @@ namespace UnityEngine
         private static float Degrees(double radians)
         {
             float degrees = (float)(radians * Mathf.Rad2Deg);
-            return degrees < 0f ? degrees + 360f : degrees;
+            return degrees < 0f ? degrees + 360f : degrees + 0f;
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(a.q * b.q);
