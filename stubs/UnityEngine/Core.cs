@@ -136,11 +136,6 @@ namespace UnityEngine
         {
             rotation = Quaternion.LookRotation(target.position - position, Vector3.up);
         }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            rotation = rotation * Quaternion.Euler(xAngle, yAngle, zAngle);
-        }
     }
 
     public class Light : Behaviour

@@ -19,7 +19,7 @@ namespace UnityEngine
         /// <summary>
         /// The loop's own clock in seconds; it moves only by the frames run.
         /// </summary>
-        public static double time { get; private set; }
+        private static double time;
 
         public static IReadOnlyList<GameObject> Objects => objects;
 

@@ -35,12 +35,10 @@ namespace UnityEngine.Rendering
     public class VolumeParameter<T>
     {
         public T value;
-        public bool overrideState;
 
         public VolumeParameter(T value, bool overrideState)
         {
             this.value = value;
-            this.overrideState = overrideState;
         }
 
         public static explicit operator T(VolumeParameter<T> parameter) => parameter.value;
@@ -50,13 +48,8 @@ namespace UnityEngine.Rendering
 
     public class ClampedFloatParameter : VolumeParameter<float>
     {
-        public float min;
-        public float max;
-
         public ClampedFloatParameter(float value, float min, float max, bool overrideState = false) : base(value, overrideState)
         {
-            this.min = min;
-            this.max = max;
         }
     }
 }
