@@ -179,13 +179,10 @@ namespace TelemetryServer
                 {
                     samples = samples.OrderByDescending(sample => sample.ts).Take(1);
                 }
-                else if (request.QueryString["orderBy"] == "ASC")
-                {
-                    samples = samples.Where(sample => sample.ts >= startTs && sample.ts <= endTs).OrderBy(sample => sample.ts);
-                }
                 else
                 {
-                    samples = samples.Where(sample => sample.ts >= startTs && sample.ts <= endTs).OrderByDescending(sample => sample.ts);
+                    samples = samples.Where(sample => sample.ts >= startTs && sample.ts <= endTs);
+                    samples = request.QueryString["orderBy"] == "ASC" ? samples.OrderBy(sample => sample.ts) : samples.OrderByDescending(sample => sample.ts);
                 }
                 answer[key] = samples.ToList();
             }
