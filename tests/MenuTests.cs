@@ -2,12 +2,12 @@ using System;
 using System.IO;
 using ServerRequest;
 using TelemetryServer;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The menu's live data: JWT with its Console and texts, against the telemetry server's stand-in.
+/// The menu's live data: the menu scene's JWT with its Console and texts, against the telemetry
+/// server's stand-in.
 /// </summary>
 public class MenuTests
 {
@@ -16,15 +16,8 @@ public class MenuTests
     public MenuTests()
     {
         Host.Reset();
-        jwt = new GameObject("JWT").AddComponent<JWT>();
-        jwt.console = new GameObject("Console").AddComponent<ServerRequest.Console>();
-        jwt.console.Console_Text = jwt.console.gameObject.AddComponent<TMP_Text>();
-        jwt.Statistics_Text = new GameObject("Statistics").AddComponent<TMP_Text>();
-        jwt.RiverHigh_Text = new GameObject("RiverHigh").AddComponent<TMP_Text>();
-        jwt.PondsHigh_Text = new GameObject("PondsHigh").AddComponent<TMP_Text>();
-        jwt.TempAir_Text = new GameObject("TempAir").AddComponent<TMP_Text>();
-        jwt.TempSoil_Text = new GameObject("TempSoil").AddComponent<TMP_Text>();
-        jwt.Datum = new GameObject("Datum").AddComponent<TMP_Text>();
+        Scenes.Menu();
+        jwt = Host.Find("JWT").GetComponent<JWT>();
     }
 
     private string ConsoleText => jwt.console.Console_Text.text;
