@@ -1,5 +1,6 @@
 using System;
 using Env;
+using Sun;
 using TelemetryServer;
 using TimeDatumRequest;
 using UnityEngine;
@@ -52,6 +53,19 @@ public class TimeTests : IDisposable
         Host.Settle();
     }
 
+    /// <summary>
+    /// The sun is on at the angle of the sample's local time of day, from 185° at sunrise to -5° at
+    /// sunset.
+    /// </summary>
+    private static void AssertSun(DateTime sampleUtc, TimeSpan sunrise, TimeSpan sunset)
+    {
+        DayNight dayNight = Find<DayNight>("DayNight");
+        TimeSpan now = sampleUtc.ToLocalTime().TimeOfDay;
+        Assert.True(dayNight.Sun.enabled);
+        Assert.False(dayNight.night);
+        Assert.Equal(185f - 190f * (float)((now - sunrise) / (sunset - sunrise)), dayNight.sunAngle, 2);
+    }
+
     private static float WhiteBalance()
     {
         Find<Volume>("Volume").profile.TryGet(out WhiteBalance balance);
@@ -77,6 +91,7 @@ public class TimeTests : IDisposable
         Assert.True(env.River1.activeSelf);
         Assert.Equal(46.77f, env.River1.transform.position.y, 3);
         Assert.Equal(60f, env.CloudsCoverage);
+        AssertSun(new DateTime(2024, 4, 1, 10, 0, 0, DateTimeKind.Utc), new TimeSpan(4, 42, 0), new TimeSpan(17, 27, 0));
 
         Assert.Equal(40f, WhiteBalance());
         Assert.False(time.WinterTerrain.activeSelf || time.AutumnTerrain.activeSelf);
@@ -97,8 +112,10 @@ public class TimeTests : IDisposable
         Assert.False(time.CatchError.activeSelf);
         Assert.Null(time.Statistics_Text.text);
 
-        // 15 Feb 2024 11:00: the weather view answered, the sensors did not.
-        Pick(time, 2024, 2, 15, 11);
+        // 1 Jun 2024 12:00, after a good hour: no view has a sample for it.
+        Pick(time, 2024, 4, 1, 12);
+        Assert.True(time.Message.activeSelf);
+        Pick(time, 2024, 6, 1, 12);
         Assert.False(time.CatchErrorDatum.activeSelf);
         Assert.True(time.Error.activeSelf);
         Assert.False(time.Message.activeSelf);
@@ -118,6 +135,7 @@ public class TimeTests : IDisposable
         Assert.Contains("Vodní stav řeky: 236 cm", time.Statistics_Text.text);
         Assert.True(env.River.activeSelf);
         Assert.Equal(47.66f, env.River.transform.position.y, 3);
+        AssertSun(new DateTime(2023, 12, 26, 11, 0, 0, DateTimeKind.Utc), new TimeSpan(6, 46, 0), new TimeSpan(14, 59, 0));
         Assert.True(time.winter);
         Assert.Equal(-40f, WhiteBalance());
         Assert.True(time.WinterTerrain.activeSelf);
@@ -141,6 +159,7 @@ public class TimeTests : IDisposable
         Assert.Equal(95f, env.CloudsCoverage);
         Assert.True(env.Snow_Effect.activeSelf);
         Assert.Equal(new DateTime(2023, 12, 12, 8, 0, 0, DateTimeKind.Utc).ToLocalTime(), video.dateTime);
+        AssertSun(new DateTime(2023, 12, 12, 8, 0, 0, DateTimeKind.Utc), new TimeSpan(6, 36, 0), new TimeSpan(14, 55, 0));
         Assert.Equal(-40f, WhiteBalance());
     }
 }

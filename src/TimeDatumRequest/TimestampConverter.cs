@@ -378,8 +378,9 @@ namespace TimeDatumRequest
         }
 
         /// <summary>
-        /// This logs in again on every call, then starts the three fetches side by side. They
-        /// finish in any order, so each one refreshes the statistics on its own.
+        /// This logs in again on every call, reads sensor 1 first, whose reply sets the date and
+        /// pond level that the river and weather replies draw with, then starts those two side by
+        /// side. Each one refreshes the statistics on its own.
         /// </summary>
         public IEnumerator PostRequest()
         {
@@ -408,7 +409,7 @@ namespace TimeDatumRequest
                 if(checkJWT == true)
                 {
                     JWT_Token = accessToken;
-                    StartCoroutine(GetDataFromSenzor1());
+                    yield return StartCoroutine(GetDataFromSenzor1());
                     StartCoroutine(GetDataFromSenzor2());
                     StartCoroutine(GetDataFromWeather());
                 }
@@ -416,7 +417,7 @@ namespace TimeDatumRequest
                 {
                     accessToken = refreshToken;
                     JWT_Token = accessToken;
-                    StartCoroutine(GetDataFromSenzor1());
+                    yield return StartCoroutine(GetDataFromSenzor1());
                     StartCoroutine(GetDataFromSenzor2());
                     StartCoroutine(GetDataFromWeather());
                 }
@@ -485,6 +486,7 @@ namespace TimeDatumRequest
                 {
                     Senzor1Data = false;
                     Debug.Log("SENZOR1");
+                    StatisticsUpdate();
                 }
             }
         }
@@ -533,6 +535,7 @@ namespace TimeDatumRequest
                 {
                     Senzor2Data = false;
                     Debug.Log("SENZOR2");
+                    StatisticsUpdate();
                 }
             }
         }
@@ -596,6 +599,7 @@ namespace TimeDatumRequest
                 catch (ArgumentOutOfRangeException)
                 {
                     Services3Data = false;
+                    StatisticsUpdate();
                 }
             }
         }

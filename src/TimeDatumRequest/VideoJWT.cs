@@ -194,7 +194,7 @@ namespace TimeDatumRequest
                 {
                     JWT_Token = accessToken;
                     // Spuštění korutiny a vyvolání GET požadavků
-                    StartCoroutine(GetDataFromSenzor1());
+                    yield return StartCoroutine(GetDataFromSenzor1());
                     StartCoroutine(GetDataFromSenzor2());
                     StartCoroutine(GetDataFromWeather());
                 }
@@ -205,7 +205,7 @@ namespace TimeDatumRequest
 
                         JWT_Token = accessToken;
                         // Spuštění korutiny a vyvolání GET požadavků
-                        StartCoroutine(GetDataFromSenzor1());
+                        yield return StartCoroutine(GetDataFromSenzor1());
                         StartCoroutine(GetDataFromSenzor2());
                         StartCoroutine(GetDataFromWeather());
                     }

@@ -93,9 +93,9 @@ namespace UnityEngine
     {
         internal bool started;
 
-        public void StartCoroutine(IEnumerator routine)
+        public Coroutine StartCoroutine(IEnumerator routine)
         {
-            Host.StartCoroutine(routine);
+            return Host.StartCoroutine(routine);
         }
     }
 
@@ -201,6 +201,14 @@ namespace UnityEngine
     public class AsyncOperation
     {
         public virtual bool isDone => true;
+    }
+
+    /// <summary>
+    /// A started coroutine; another coroutine that yields it waits for its end.
+    /// </summary>
+    public sealed class Coroutine
+    {
+        internal bool done;
     }
 
     public class WaitForSeconds

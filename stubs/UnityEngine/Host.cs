@@ -124,13 +124,14 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs frames without moving the clock until no coroutine waits for a web request, so a
-        /// scene's requests are answered before its clock goes on (30 s of real time at most).
+        /// Runs frames without moving the clock until no coroutine waits for a web request or for
+        /// another coroutine, so a scene's requests are answered before its clock goes on (30 s of
+        /// real time at most).
         /// </summary>
         public static void Settle()
         {
             DateTime limit = DateTime.UtcNow.AddSeconds(30);
-            while (routines.Any(r => r.wait is AsyncOperation) && DateTime.UtcNow < limit)
+            while (routines.Any(r => r.wait is AsyncOperation || r.wait is Coroutine) && DateTime.UtcNow < limit)
             {
                 Thread.Sleep(1);
                 Frame(0f);
@@ -169,30 +170,33 @@ namespace UnityEngine
             }
         }
 
-        internal static void StartCoroutine(IEnumerator body)
+        internal static Coroutine StartCoroutine(IEnumerator body)
         {
-            Routine routine = new Routine { body = body };
+            Routine routine = new Routine { body = body, coroutine = new Coroutine() };
             if (Advance(routine))
             {
                 routines.Add(routine);
             }
+            return routine.coroutine;
         }
 
         /// <summary>
-        /// Runs a coroutine to its next yield; false when it has ended or thrown.
+        /// Runs a coroutine to its next yield; false, and its Coroutine done, when it has ended or
+        /// thrown.
         /// </summary>
         private static bool Advance(Routine routine)
         {
             try
             {
-                if (!routine.body.MoveNext())
-                {
-                    return false;
-                }
+                routine.coroutine.done = !routine.body.MoveNext();
             }
             catch (Exception e)
             {
                 Debug.LogError(e);
+                routine.coroutine.done = true;
+            }
+            if (routine.coroutine.done)
+            {
                 return false;
             }
             routine.wait = routine.body.Current;
@@ -203,10 +207,11 @@ namespace UnityEngine
         private sealed class Routine
         {
             public IEnumerator body;
+            public Coroutine coroutine;
             public object wait;
             public double until;
 
-            public bool Ready => wait is AsyncOperation operation ? operation.isDone : time >= until - 1e-6;
+            public bool Ready => wait is AsyncOperation operation ? operation.isDone : wait is Coroutine other ? other.done : time >= until - 1e-6;
         }
     }
 }
