@@ -9,6 +9,7 @@ public class ReplaceTree : MonoBehaviour
     bool changed = false;
 
     TreeInstance[] originalTrees;
+    List<GameObject> spawnedTrees = new List<GameObject>();
     void Start()
     {
         Terrain terrain = Terrain.activeTerrain;
@@ -48,7 +49,15 @@ public class ReplaceTree : MonoBehaviour
 
         Terrain terrain = Terrain.activeTerrain;
 
-        List<TreeInstance> trees = new List<TreeInstance>(terrain.terrainData.treeInstances);
+        // The trees of the last swap give way to this season's.
+        foreach (GameObject spawnedTree in spawnedTrees)
+        {
+            Destroy(spawnedTree);
+        }
+        spawnedTrees.Clear();
+
+        // Every swap starts from the snapshot, because the instances swapped before are reset.
+        List<TreeInstance> trees = new List<TreeInstance>(originalTrees);
         for (int i = 0; i < trees.Count; i++)
         {
             TreeInstance tree = trees[i];
@@ -60,11 +69,13 @@ public class ReplaceTree : MonoBehaviour
                 // Create the new tree game object
                 GameObject newTree = newTrees[treeIndex];
                 // Instance positions are normalised to the terrain; with size (1000, 600, 1000),
-                // (0.5, 0, 0.25) becomes (500, 0, 250).
-                Vector3 position = Vector3.Scale(tree.position, (terrain.terrainData.size));
-                Quaternion rotation = Quaternion.AngleAxis(tree.rotation * 360f, Vector3.up);
+                // (0.5, 0, 0.25) becomes (500, 0, 250) from the terrain's position. The rotation is
+                // in radians.
+                Vector3 position = Vector3.Scale(tree.position, (terrain.terrainData.size)) + terrain.transform.position;
+                Quaternion rotation = Quaternion.AngleAxis(tree.rotation * Mathf.Rad2Deg, Vector3.up);
                 GameObject instantiatedTree = Instantiate(newTree, position, rotation);
                 instantiatedTree.transform.parent = terrain.transform;
+                spawnedTrees.Add(instantiatedTree);
 
                 // Reset the tree instance in the list
                 trees[i] = new TreeInstance();

@@ -72,7 +72,7 @@ public class MainSceneTests : IDisposable
     [Fact]
     public void LiveData_DrawsWaterSkyWindAndSun()
     {
-        StartMainScene(Record(new DateTime(2024, 6, 10, 11, 0, 0, DateTimeKind.Utc), 40f, 152f, 50f, 90f, 5f, 0f, 0f));
+        StartMainScene(Record(new DateTime(2024, 6, 10, 17, 0, 0, DateTimeKind.Utc), 40f, 152f, 50f, 90f, 5f, 0f, 0f));
         Enviroment env = Find<Enviroment>("Enviroment");
         DayNight dayNight = Find<DayNight>("DayNight");
         VolumetricClouds clouds = Clouds();
@@ -96,13 +96,14 @@ public class MainSceneTests : IDisposable
         Assert.Equal(18f, env.WindTreeObject.GetComponent<NM_Wind>().WindSpeed, 3);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 330f, 0f), env.WindTreeObject.transform.rotation) < 0.01f);
 
-        // Noon between sunrise and sunset: the sun at 90 degrees, summer's 6000-3200 K halfway.
+        // Two hours before sunset the sun is low at 18.75 degrees, near summer's warm 3200 K end:
+        // 6000 - 2800 x (90 - 18.75) / 95.
         Assert.Equal(25500f, dayNight.Sun.intensity);
         Assert.True(dayNight.Sun.enabled);
         Assert.False(dayNight.Moon.enabled);
-        Assert.Equal(90f, dayNight.sunAngle, 3);
-        Assert.True(Quaternion.Angle(Quaternion.Euler(90f, 234f, 90f), dayNight.Sun.transform.rotation) < 0.01f);
-        Assert.Equal(4600f, dayNight.Sun.colorTemperature, 1);
+        Assert.Equal(18.75f, dayNight.sunAngle, 3);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(18.75f, 234f, 90f), dayNight.Sun.transform.rotation) < 0.01f);
+        Assert.Equal(3900f, dayNight.Sun.colorTemperature, 1);
     }
 
     [Fact]
@@ -121,9 +122,11 @@ public class MainSceneTests : IDisposable
         Assert.Same(env.PalleteWithSnow, env.MainTerrain.terrainData.terrainLayers);
         Assert.Equal(0.2f, Clouds().densityMultiplier.value);
 
+        // Two hours into the eight-hour night from 19:00 to 03:00.
         Assert.True(dayNight.night);
         Assert.True(dayNight.Moon.enabled);
         Assert.False(dayNight.Sun.enabled);
+        Assert.Equal(137.5f, dayNight.moonAngle, 3);
     }
 
     [Fact]

@@ -61,7 +61,7 @@ public class MenuTests
 
         Assert.Contains("Kontrola aktuálnosti dat.", ConsoleText);
         Assert.Contains("HTTP/1.1 401 Unauthorized\nObnovujeme komuinikaci se serverem...", ConsoleText);
-        Assert.False(jwt.checkJWT);
+        Assert.True(jwt.checkJWT);
         Assert.Equal(151f, jwt.stavValue);
         File.Delete(data);
     }

@@ -43,9 +43,10 @@ public class SceneTests
     public void ReplaceTree_PutsTheSeasonsPrefabAtScaledPositionsAndQuitRestores()
     {
         GameObject ground = new GameObject("Terrain");
+        ground.transform.position = new Vector3(100f, 0f, 200f);
         Terrain terrain = ground.AddComponent<Terrain>();
         terrain.terrainData = new TerrainData { size = new Vector3(1000f, 600f, 1000f) };
-        TreeInstance oak = new TreeInstance { position = new Vector3(0.5f, 0f, 0.25f), rotation = 0.25f, prototypeIndex = 0 };
+        TreeInstance oak = new TreeInstance { position = new Vector3(0.5f, 0f, 0.25f), rotation = (float)Math.PI / 2f, prototypeIndex = 0 };
         TreeInstance pine = new TreeInstance { position = new Vector3(0.1f, 0f, 0.1f), prototypeIndex = 1 };
         terrain.terrainData.treeInstances = new[] { oak, pine };
         ReplaceTree replace = ground.AddComponent<ReplaceTree>();
@@ -57,18 +58,21 @@ public class SceneTests
         Host.PressKey(KeyCode.G);
         Host.Frame(0.02f);
         Transform summer = Host.Find("OakSummer(Clone)").transform;
-        Assert.Equal(500f, summer.position.x, 3);
-        Assert.Equal(250f, summer.position.z, 3);
+        Assert.Equal(600f, summer.position.x, 3);
+        Assert.Equal(450f, summer.position.z, 3);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0f, 90f, 0f), summer.rotation) < 0.01f);
         Assert.Same(terrain.transform, summer.parent);
         Assert.Equal(pine, terrain.terrainData.treeInstances[1]);
         Assert.NotEqual(oak, terrain.terrainData.treeInstances[0]);
 
+        // A second season takes the first one's place, at the original trees' positions.
         Host.PressKey(KeyCode.H);
         Host.Frame(0.02f);
+        Assert.Null(Host.Find("OakSummer(Clone)"));
+        Assert.Equal(600f, Assert.Single(Host.Objects, o => o.name == "OakAutumn(Clone)").transform.position.x, 3);
         Host.PressKey(KeyCode.J);
         Host.Frame(0.02f);
-        Assert.NotNull(Host.Find("OakAutumn(Clone)"));
+        Assert.Null(Host.Find("OakAutumn(Clone)"));
         Assert.NotNull(Host.Find("OakWinter(Clone)"));
 
         Host.Quit();

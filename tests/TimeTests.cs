@@ -99,7 +99,7 @@ public class TimeTests : IDisposable
     }
 
     [Fact]
-    public void ChosenHour_ChecksTheDateAndMissingData()
+    public void ChosenHour_ChecksTheDateMissingDataAndRelogin()
     {
         TimestampConverter time = StartMainScene();
 
@@ -119,6 +119,12 @@ public class TimeTests : IDisposable
         Assert.False(time.CatchErrorDatum.activeSelf);
         Assert.True(time.Error.activeSelf);
         Assert.False(time.Message.activeSelf);
+
+        // After a read's 401 the next login reads with its new access token.
+        time.checkJWT = false;
+        Pick(time, 2024, 4, 1, 12);
+        Assert.True(time.Message.activeSelf);
+        Assert.True(time.checkJWT);
     }
 
     [Fact]

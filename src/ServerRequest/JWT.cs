@@ -140,7 +140,7 @@ namespace ServerRequest
         /// </summary>
         private IEnumerator PostRequest()
         {
-            UnityWebRequest request = new UnityWebRequest(loginUrl, "POST");
+            using UnityWebRequest request = new UnityWebRequest(loginUrl, "POST");
             byte[] bodyRaw = new UTF8Encoding().GetBytes(jsonRequestBody);
             request.uploadHandler = new UploadHandlerRaw(bodyRaw);
             request.downloadHandler = new DownloadHandlerBuffer();
@@ -149,7 +149,7 @@ namespace ServerRequest
 
 
             // The coroutine resumes here once the request has completed or failed. The request
-            // object is not in a using block, unlike the sensor requests.
+            // is disposed when the coroutine ends, as the sensor requests are.
             yield return request.SendWebRequest();
 
             Debug.Log(request);
@@ -163,7 +163,8 @@ namespace ServerRequest
                 refreshToken = tokenResponse.refreshToken;
 
                 // On the first login checkJWT is true. A 400 or 401 from any sensor request sets
-                // it to false before logging in again, so the relogin takes the other branch.
+                // it to false before logging in again; the relogin sets it back and sends the new
+                // access token, since the refresh token is no bearer for the reads.
                 if (checkJWT == true)
                 {
                     JWT_Token = accessToken;
@@ -173,7 +174,7 @@ namespace ServerRequest
                 }
                 else if (checkJWT == false)
                 {
-                    accessToken = refreshToken;
+                    checkJWT = true;
                     JWT_Token = accessToken;
                     StartCoroutine(GetDataFromSenzor1());
                     StartCoroutine(GetDataFromSenzor2());

@@ -103,9 +103,9 @@ namespace Sun
                 night = true;
                 Moon.enabled = true;
                 Sun.enabled = false;
-                // After sunset CurrTs is past sunsetTs, while sunriseTs - sunsetTs is negative, so
-                // the fraction is negative and the angle is clamped to 185.
-                moonAngle = Mathf.Lerp(185f, -5f, (CurrTs - sunsetTs) / (sunriseTs - sunsetTs));
+                // The night runs from sunset over midnight to sunrise, so both spans are counted
+                // forward through the day: the moon moves from 185 at sunset to -5 at sunrise.
+                moonAngle = Mathf.Lerp(185f, -5f, ((CurrTs - sunsetTs + 86400f) % 86400f) / (sunriseTs - sunsetTs + 86400f));
                 moonAngle = Mathf.Clamp(moonAngle, -5f, 185f);
 
                 Moon.transform.rotation = Quaternion.Euler(moonAngle, 234f, 90f);
@@ -200,9 +200,9 @@ namespace Sun
                         MinTempSun = 3200f;
                     }
 
-                    // Maps the sun angle range -5..185 to 0..1. Example: at 90 degrees the colour
-                    // temperature is halfway between the maximum and minimum.
-                    ColorTemperature = Mathf.Lerp(MaxTempSun, MinTempSun, (sunAngle - -5f) / 190f);
+                    // The sun's height sets the colour temperature: the maximum at 90 degrees, the
+                    // minimum at -5 and 185, sunset and sunrise alike. Example: 18.75 gives 0.75.
+                    ColorTemperature = Mathf.Lerp(MaxTempSun, MinTempSun, Mathf.Abs(sunAngle - 90f) / 95f);
 
                     Sun.colorTemperature = ColorTemperature;
                 }
@@ -220,7 +220,7 @@ namespace Sun
                         MinTempSun = 4000f;
                     }
 
-                    ColorTemperature = Mathf.Lerp(MaxTempSun, MinTempSun, (sunAngle - -5f) / 190f);
+                    ColorTemperature = Mathf.Lerp(MaxTempSun, MinTempSun, Mathf.Abs(sunAngle - 90f) / 95f);
                     Sun.colorTemperature = ColorTemperature;
 
                 }
@@ -238,7 +238,7 @@ namespace Sun
                         MinTempSun = 6000f;
                     }
 
-                    ColorTemperature = Mathf.Lerp(MaxTempSun, MinTempSun, (sunAngle - -5f) / 190f);
+                    ColorTemperature = Mathf.Lerp(MaxTempSun, MinTempSun, Mathf.Abs(sunAngle - 90f) / 95f);
                     Sun.colorTemperature = ColorTemperature;
                 }
             }

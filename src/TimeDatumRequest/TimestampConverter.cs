@@ -117,8 +117,7 @@ namespace TimeDatumRequest
             try
             {
                 // The zone is looked up by its Windows id. Where that id is unknown,
-                // TimeZoneNotFoundException is caught below, startTs and endTs keep their previous
-                // values, and the request at the end still runs with that older hour.
+                // TimeZoneNotFoundException is caught below and no request is sent.
                 TimeZoneInfo timeZone = TimeZoneInfo.FindSystemTimeZoneById("Central Europe Standard Time");
                 // The Unspecified kind makes ConvertTimeToUtc read the picked values as wall-clock
                 // time in timeZone. A Local or Utc kind would be interpreted differently or
@@ -209,15 +208,14 @@ namespace TimeDatumRequest
             catch (TimeZoneNotFoundException e)
             {
                 Debug.Log("Zadaná časová zóna neexistuje: " + e.Message);
+                return;
             }
             catch (ArgumentOutOfRangeException e)
             {
                 Debug.Log("Zadané datum neexistuje: " + e.Message);
+                return;
             }
 
-            // This runs after either catch block as well, so a failed conversion still fetches
-            // data for whatever hour the static fields hold from the last successful pick or
-            // preset.
             StartCoroutine(PostRequest());
         }
 
@@ -384,7 +382,7 @@ namespace TimeDatumRequest
         /// </summary>
         public IEnumerator PostRequest()
         {
-            UnityWebRequest request = new UnityWebRequest(loginUrl, "POST");
+            using UnityWebRequest request = new UnityWebRequest(loginUrl, "POST");
             byte[] bodyRaw = Encoding.UTF8.GetBytes(jsonRequestBody);
             request.uploadHandler = new UploadHandlerRaw(bodyRaw);
             request.downloadHandler = new DownloadHandlerBuffer();
@@ -403,9 +401,8 @@ namespace TimeDatumRequest
                 accessToken = responseObject.token;
                 refreshToken = responseObject.refreshToken;
                 
-                // When a fetch got 400 or 401, checkJWT is false and the refresh token from this
-                // same login is sent as the bearer instead of the access token. checkJWT is never
-                // set back to true here.
+                // When a fetch got 400 or 401, checkJWT is false; it is set back to true here and
+                // the new access token is sent, since the refresh token is no bearer for the reads.
                 if(checkJWT == true)
                 {
                     JWT_Token = accessToken;
@@ -415,7 +412,7 @@ namespace TimeDatumRequest
                 }
                 else if (checkJWT == false) 
                 {
-                    accessToken = refreshToken;
+                    checkJWT = true;
                     JWT_Token = accessToken;
                     yield return StartCoroutine(GetDataFromSenzor1());
                     StartCoroutine(GetDataFromSenzor2());
@@ -470,9 +467,8 @@ namespace TimeDatumRequest
                     }
                     else if (www.responseCode == 400)
                     {
-                        // Both 400 and 401 trigger a new login in refresh-token mode. Any other
-                        // failed status leaves Senzor1Data at its previous value and updates
-                        // nothing.
+                        // Both 400 and 401 trigger a new login. Any other failed status leaves
+                        // Senzor1Data at its previous value and updates nothing.
                         checkJWT = false;
                         StartCoroutine(PostRequest());
                     }

@@ -150,21 +150,21 @@ namespace TimeDatumRequest
             catch (TimeZoneNotFoundException ex)
             {
                 Debug.Log("Zadaná časová zóna neexistuje: " + ex.Message);
+                return;
             }
             catch (ArgumentOutOfRangeException ex)
             {
                 Debug.Log("Zadané datum neexistuje: " + ex.Message);
+                return;
             }
 
-            // This runs even after a caught exception, so the login and fetches still go out with
-            // the previous startTs/endTs.
             StartCoroutine(PostRequest());
         }
 
         public IEnumerator PostRequest()
         {
             // Vytvoření objektu UnityWebRequest pro POST požadavek
-            UnityWebRequest request = new UnityWebRequest(loginUrl, "POST");
+            using UnityWebRequest request = new UnityWebRequest(loginUrl, "POST");
 
             // Převod JSON řetězce na pole bytů
             byte[] bodyRaw = new UTF8Encoding().GetBytes(jsonRequestBody);
@@ -201,7 +201,7 @@ namespace TimeDatumRequest
                 else if (!checkJWT)
                 {
                     {
-                        accessToken = refreshToken;
+                        checkJWT = true;
 
                         JWT_Token = accessToken;
                         // Spuštění korutiny a vyvolání GET požadavků

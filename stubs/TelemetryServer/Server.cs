@@ -127,18 +127,19 @@ namespace TelemetryServer
             {
                 return (401, null);
             }
-            return (200, new { token = NewToken(), refreshToken = NewToken() });
+            string token = NewToken();
+            issued[token] = DateTime.UtcNow;
+            return (200, new { token, refreshToken = NewToken() });
         }
 
-        private string NewToken()
+        private static string NewToken()
         {
-            string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
-            issued[token] = DateTime.UtcNow;
-            return token;
+            return Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
         }
 
         /// <summary>
-        /// X-Authorization must hold "Bearer " and a token issued here within the token lifetime.
+        /// X-Authorization must hold "Bearer " and an access token issued here within the token
+        /// lifetime; a refresh token is no bearer.
         /// </summary>
         private bool Authorized(HttpListenerRequest request)
         {

@@ -26,6 +26,18 @@ namespace UnityEngine
             return clone;
         }
 
+        /// <summary>
+        /// Takes a game object out of the scene.
+        /// </summary>
+        public static void Destroy(Object destroyed)
+        {
+            if (destroyed is GameObject gameObject)
+            {
+                gameObject.transform.parent = null;
+                Host.Remove(gameObject);
+            }
+        }
+
         public override string ToString() => name;
     }
 
@@ -189,7 +201,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A tree on the terrain: position normalised to the terrain's size, rotation in turns.
+    /// A tree on the terrain: position normalised to the terrain's size, rotation in radians.
     /// </summary>
     public struct TreeInstance
     {

@@ -40,6 +40,11 @@ namespace UnityEngine
             objects.Add(gameObject);
         }
 
+        internal static void Remove(GameObject gameObject)
+        {
+            objects.Remove(gameObject);
+        }
+
         /// <summary>
         /// A prefab: a game object kept out of the scene, to be instantiated.
         /// </summary>

@@ -120,6 +120,8 @@ namespace UnityEngine
 
         public static float Max(float a, float b) => Math.Max(a, b);
 
+        public static float Abs(float f) => Math.Abs(f);
+
         public static int FloorToInt(float f) => (int)Math.Floor(f);
 
         public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
