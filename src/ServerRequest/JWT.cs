@@ -417,8 +417,8 @@ namespace ServerRequest
             // in the label. It is rounded to two places both before and after. For example, 4.256
             // becomes 4.26, then 15.336, then 15.34.
             double roundedValue_1 = Math.Round(Wind_Speed, 2);
-            double Wind_refix = roundedValue_1 * 3.6;
-            double Wind = Math.Round(Wind_refix, 2);
+            double Wind_kmh = roundedValue_1 * 3.6;
+            double Wind = Math.Round(Wind_kmh, 2);
             // Rain is rounded to two places for display only. The stored field keeps full
             // precision.
             double Rain_round = Math.Round(Rain, 2);

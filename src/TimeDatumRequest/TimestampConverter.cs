@@ -607,30 +607,30 @@ namespace TimeDatumRequest
         void StatisticsUpdate()
         {
 
-            string RiverDalnotra = "Výška hladiny tůně: " + dist_relValue.ToString() + " cm" +
+            string sensorStatistics = "Výška hladiny tůně: " + dist_relValue.ToString() + " cm" +
                                 "\nVodní stav řeky: " + stavValue.ToString() + " cm" +
                                 "\nVlhkost vzduchu: " + hum_airValue.ToString() + " %" +
                                 "\nTeplota vzduchu: " + temp_airValue.ToString() + " °C" +
                                 "\nTeplota ve výšce 25 cm: " + temp_1Value.ToString() + " °C" +
                                 "\nTeplota ve výšce 40 cm: " + temp_2Value.ToString() + " °C" +
                                 "\nTeplota ve výšce 80 cm: " + temp_3Value.ToString() + " °C";
-            Statistics_Text.text = RiverDalnotra;
+            Statistics_Text.text = sensorStatistics;
 
             // The wind speed is converted from m/s to km/h by multiplying by 3.6, for example 5.25
             // m/s gives 18.9 km/h. It is rounded before and after the multiplication.
-            double rountWinSpeed = Math.Round(Wind_Speed, 2) * 3.6;
-            rountWinSpeed = Math.Round(rountWinSpeed, 2);
+            double roundWindSpeed = Math.Round(Wind_Speed, 2) * 3.6;
+            roundWindSpeed = Math.Round(roundWindSpeed, 2);
             double roundRain = Math.Round(Rain, 2);
             
-            string WeatherDalnotra = "Oblačnost: " + CloudsCoverage.ToString() + " %" +
+            string weatherStatistics = "Oblačnost: " + CloudsCoverage.ToString() + " %" +
                                        "\nSměr větru: " + Wind_Direction.ToString() + "°" +
-                                       "\nRychlost větru: " + rountWinSpeed.ToString() + " km/h" +
+                                       "\nRychlost větru: " + roundWindSpeed.ToString() + " km/h" +
                                        "\nMnožství srážek: " + roundRain.ToString() + " mm/h" +
                                        "\nMnožství sněhu: " + Snow.ToString() + " mm/h" +
                                        "\nViditelnost: " + Visibility.ToString() + " km" +
                                        "\nVýchod slunce: " + Sunrise +
                                        "\nZápad slunce: " + Sunset;
-            StatisticsWeather_Text.text = WeatherDalnotra;
+            StatisticsWeather_Text.text = weatherStatistics;
 
             // The three flags keep their previous values between requests. Error shows while any
             // of them is false, otherwise Message shows.
@@ -654,9 +654,9 @@ namespace TimeDatumRequest
 
             string formattedDateTime = dateTime.ToString("dd.MM.yyyy HH:mm");
 
-            string DalnotraText = "Datum: " + formattedDateTime + "\n";
-            Datum.text = DalnotraText;
-            DatumWeather.text = DalnotraText;
+            string datumText = "Datum: " + formattedDateTime + "\n";
+            Datum.text = datumText;
+            DatumWeather.text = datumText;
         }
 
         /// <summary>
