@@ -57,14 +57,13 @@ namespace Sun
         // Start is called before the first frame update
         void Start()
         {
-            Light light = Sun.GetComponent<Light>();
         }
 
         // Update is called once per frame
         void Update()
         {
             // Runs every frame, so light intensities always follow the latest values from Env.
-            This();
+            ApplyIntensities();
         }
 
         // Změna parametrů slunce a měsíce v závislosti na stupni rotace v první volání
@@ -259,10 +258,10 @@ namespace Sun
             }
             
             // Applies the intensities right away instead of waiting for the next Update.
-            This();
+            ApplyIntensities();
         }
 
-        public void This()
+        public void ApplyIntensities()
         {
             SunIntensity = Env.SunIntensity;
             Sun.intensity = SunIntensity;
