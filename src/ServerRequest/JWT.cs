@@ -245,15 +245,15 @@ namespace ServerRequest
                     // Every reading takes only element [0] of its series. If a series is missing
                     // or empty, this throws, the coroutine ends before ScheduleRefresh, and no
                     // later refresh is started from this sensor.
-                    dist_relValue = float.Parse(response.dist_rel[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    soil_humValue = float.Parse(response.soil_hum[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    soil_tempValue = float.Parse(response.soil_temp[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    rain_tempValue = float.Parse(response.rain[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    hum_airValue = float.Parse(response.hum_air[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    temp_airValue = float.Parse(response.temp_air[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    temp_1Value = float.Parse(response.temp_1[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    temp_2Value = float.Parse(response.temp_2[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    temp_3Value = float.Parse(response.temp_3[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
+                    dist_relValue = float.Parse(response.dist_rel[0].value, CultureInfo.InvariantCulture);
+                    soil_humValue = float.Parse(response.soil_hum[0].value, CultureInfo.InvariantCulture);
+                    soil_tempValue = float.Parse(response.soil_temp[0].value, CultureInfo.InvariantCulture);
+                    rain_tempValue = float.Parse(response.rain[0].value, CultureInfo.InvariantCulture);
+                    hum_airValue = float.Parse(response.hum_air[0].value, CultureInfo.InvariantCulture);
+                    temp_airValue = float.Parse(response.temp_air[0].value, CultureInfo.InvariantCulture);
+                    temp_1Value = float.Parse(response.temp_1[0].value, CultureInfo.InvariantCulture);
+                    temp_2Value = float.Parse(response.temp_2[0].value, CultureInfo.InvariantCulture);
+                    temp_3Value = float.Parse(response.temp_3[0].value, CultureInfo.InvariantCulture);
 
                     // The displayed record time comes from the pond-level series alone. The other
                     // sensors do not update it.
@@ -329,7 +329,7 @@ namespace ServerRequest
                     TelemetryResponse response = JsonUtility.FromJson<TelemetryResponse>(jsonResponse);
                     Debug.Log(jsonResponse);
 
-                    stavValue = float.Parse(response.stav[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
+                    stavValue = float.Parse(response.stav[0].value, CultureInfo.InvariantCulture);
 
                     console.LogMessage("Výška hladiny řeky: " + stavValue.ToString() + " cm");
                     // StatisticsUpdate is called by whichever sensor answers, so values from
@@ -382,11 +382,11 @@ namespace ServerRequest
                     Debug.Log(jsonResponse);
 
 
-                    CloudsCoverage = float.Parse(response.clouds[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    Wind_Speed = float.Parse(response.wind_spd[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    Rain = float.Parse(response.precip[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    Wind_Direction = float.Parse(response.wind_dir[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
-                    Snow = float.Parse(response.snow[0].value.Replace('.', '.'), CultureInfo.InvariantCulture);
+                    CloudsCoverage = float.Parse(response.clouds[0].value, CultureInfo.InvariantCulture);
+                    Wind_Speed = float.Parse(response.wind_spd[0].value, CultureInfo.InvariantCulture);
+                    Rain = float.Parse(response.precip[0].value, CultureInfo.InvariantCulture);
+                    Wind_Direction = float.Parse(response.wind_dir[0].value, CultureInfo.InvariantCulture);
+                    Snow = float.Parse(response.snow[0].value, CultureInfo.InvariantCulture);
                     sunriseDateTime = DateTime.ParseExact(response.sunrise[0].value, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
                     sunsetDateTime = DateTime.ParseExact(response.sunset[0].value, "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
                     Sunrise = sunriseDateTime.ToString("HH:mm");

@@ -452,12 +452,12 @@ namespace TimeDatumRequest
 
                         // An empty list for the hour makes [0] throw ArgumentOutOfRangeException.
                         // That is caught below and marks this source as having no data.
-                        dist_relValue = float.Parse(telemetry.dist_rel[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        hum_airValue = float.Parse(telemetry.hum_air[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        temp_airValue = float.Parse(telemetry.temp_air[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        temp_1Value = float.Parse(telemetry.temp_1[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        temp_2Value = float.Parse(telemetry.temp_2[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        temp_3Value = float.Parse(telemetry.temp_3[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
+                        dist_relValue = float.Parse(telemetry.dist_rel[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        hum_airValue = float.Parse(telemetry.hum_air[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        temp_airValue = float.Parse(telemetry.temp_air[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        temp_1Value = float.Parse(telemetry.temp_1[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        temp_2Value = float.Parse(telemetry.temp_2[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        temp_3Value = float.Parse(telemetry.temp_3[0].value, CultureInfo.InvariantCulture.NumberFormat);
                         // The shown date comes from the sample's own timestamp, not from the
                         // requested startTs.
                         TimeStampMillis = telemetry.dist_rel[0].ts;
@@ -510,7 +510,7 @@ namespace TimeDatumRequest
                         Debug.Log(responseText);
                         // stavValue must be set before UpgradeHeightAfterCall, because that call
                         // runs right after the parse and reads this component's data.
-                        stavValue = float.Parse(telemetry.stav[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
+                        stavValue = float.Parse(telemetry.stav[0].value, CultureInfo.InvariantCulture.NumberFormat);
                         Env.GetComponent<Enviroment>().UpgradeHeightAfterCall();
 
                         StatisticsUpdate();
@@ -559,12 +559,12 @@ namespace TimeDatumRequest
                         string responseText = www.downloadHandler.text;
                         TelemetryResponse telemetry = JsonUtility.FromJson<TelemetryResponse>(responseText);
                         Debug.Log(responseText);
-                        CloudsCoverage = float.Parse(telemetry.clouds[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        Wind_Direction = float.Parse(telemetry.wind_dir[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        Wind_Speed = float.Parse(telemetry.wind_spd[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        Rain = float.Parse(telemetry.precip[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        Snow = float.Parse(telemetry.snow[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
-                        Visibility = float.Parse(telemetry.vis[0].value.Replace('.', '.'), CultureInfo.InvariantCulture.NumberFormat);
+                        CloudsCoverage = float.Parse(telemetry.clouds[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        Wind_Direction = float.Parse(telemetry.wind_dir[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        Wind_Speed = float.Parse(telemetry.wind_spd[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        Rain = float.Parse(telemetry.precip[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        Snow = float.Parse(telemetry.snow[0].value, CultureInfo.InvariantCulture.NumberFormat);
+                        Visibility = float.Parse(telemetry.vis[0].value, CultureInfo.InvariantCulture.NumberFormat);
 
                         // The text must match "yyyy-MM-dd HH:mm" exactly. Any other form throws
                         // FormatException, which this catch does not handle.

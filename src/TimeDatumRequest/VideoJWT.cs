@@ -252,12 +252,12 @@ namespace TimeDatumRequest
                         // orderBy=ASC makes it the earliest sample in the hour.
                         var telemetryResponse = JsonUtility.FromJson<TelemetryResponse>(responseBody);
 
-                        dist_relValue = float.Parse(telemetryResponse.dist_rel[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        hum_airValue = float.Parse(telemetryResponse.hum_air[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        temp_airValue = float.Parse(telemetryResponse.temp_air[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        temp_1Value = float.Parse(telemetryResponse.temp_1[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        temp_2Value = float.Parse(telemetryResponse.temp_2[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        temp_3Value = float.Parse(telemetryResponse.temp_3[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                        dist_relValue = float.Parse(telemetryResponse.dist_rel[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        hum_airValue = float.Parse(telemetryResponse.hum_air[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        temp_airValue = float.Parse(telemetryResponse.temp_air[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        temp_1Value = float.Parse(telemetryResponse.temp_1[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        temp_2Value = float.Parse(telemetryResponse.temp_2[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        temp_3Value = float.Parse(telemetryResponse.temp_3[0].value, System.Globalization.CultureInfo.InvariantCulture);
                         // The timestamp shown is taken from dist_rel alone, so the other keys may
                         // belong to slightly different moments within the same hour.
                         TimeStampMillis = telemetryResponse.dist_rel[0].ts;
@@ -297,7 +297,7 @@ namespace TimeDatumRequest
                         string responseBody = getRequest.downloadHandler.text;
                         var telemetryResponse = JsonUtility.FromJson<TelemetryResponse>(responseBody);
                         Debug.Log(responseBody);
-                        stavValue = float.Parse(telemetryResponse.stav[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                        stavValue = float.Parse(telemetryResponse.stav[0].value, System.Globalization.CultureInfo.InvariantCulture);
 
                         // Aktualizace okamžité (výšky a složistosti depth objektu -> zlepšuje chod pokud je zvolen pozdější termín hodiny z velkými výškami a objemem mraků.
                         Env.gameObject.GetComponent<Env.Enviroment>().UpgradeHeightAfterCall(); 
@@ -343,12 +343,12 @@ namespace TimeDatumRequest
 
                         // Cloud coverage must be assigned before UpgradeVolumetricClouds below
                         // runs, because that call comes last in this block.
-                        CloudsCoverage = float.Parse(telemetryResponse.clouds[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        Wind_Direction = float.Parse(telemetryResponse.wind_dir[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        Wind_Speed = float.Parse(telemetryResponse.wind_spd[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        Rain = float.Parse(telemetryResponse.precip[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        Snow = float.Parse(telemetryResponse.snow[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
-                        Visibility = float.Parse(telemetryResponse.vis[0].value.Replace('.', '.'), System.Globalization.CultureInfo.InvariantCulture);
+                        CloudsCoverage = float.Parse(telemetryResponse.clouds[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        Wind_Direction = float.Parse(telemetryResponse.wind_dir[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        Wind_Speed = float.Parse(telemetryResponse.wind_spd[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        Rain = float.Parse(telemetryResponse.precip[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        Snow = float.Parse(telemetryResponse.snow[0].value, System.Globalization.CultureInfo.InvariantCulture);
+                        Visibility = float.Parse(telemetryResponse.vis[0].value, System.Globalization.CultureInfo.InvariantCulture);
 
                         #region Sunrise/Sunset
                         // Převzetí sunrise
