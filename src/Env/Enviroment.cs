@@ -303,7 +303,7 @@ namespace Env
                 // Tree wind speed is the measured speed multiplied by 3.6. Example: 5 gives 18.
                 Wind_Speed_TREE = (float)WS_TREE * 3.6f;
 
-                WindTreeObject.gameObject.GetComponent<GlobalWind.NM_Wind>().WindSpeed = Wind_Speed_TREE;
+                WindTreeObject.GetComponent<GlobalWind.NM_Wind>().WindSpeed = Wind_Speed_TREE;
 
                 Wind_Direction_TREE = JWT_data.Wind_Direction;
 
@@ -325,8 +325,8 @@ namespace Env
 
                 // Must run after SunIntensity and CloudsCoverage are set, because DayNight reads
                 // them from this component.
-                DayNight.gameObject.GetComponent<DayNight>().ChangeSunSettings();
-                DayNight.gameObject.GetComponent<DayNight>().SunParametreSettings();
+                DayNight.ChangeSunSettings();
+                DayNight.SunParametreSettings();
             }
         }
 
@@ -488,7 +488,7 @@ namespace Env
 
                 Wind_Speed_TREE = (float)WS_TREE * 3.6f;
 
-                WindTreeObject.gameObject.GetComponent<GlobalWind.NM_Wind>().WindSpeed = Wind_Speed_TREE;
+                WindTreeObject.GetComponent<GlobalWind.NM_Wind>().WindSpeed = Wind_Speed_TREE;
 
                 Wind_Direction_TREE = TimeDatumRequest_data.Wind_Direction;
 
@@ -506,7 +506,7 @@ namespace Env
                 SunIntensity = Mathf.Lerp(MaxLux, MinLux, intensity_SUN);
                 SunIntensity = Mathf.Clamp(SunIntensity, MinLux, MaxLux);
 
-                DayNight.gameObject.GetComponent<DayNight>().SunParametreSettings();
+                DayNight.SunParametreSettings();
             }
         }
 

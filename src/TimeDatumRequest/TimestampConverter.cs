@@ -511,7 +511,7 @@ namespace TimeDatumRequest
                         // stavValue must be set before UpgradeHeightAfterCall, because that call
                         // runs right after the parse and reads this component's data.
                         stavValue = float.Parse(telemetry.stav[0].value, CultureInfo.InvariantCulture.NumberFormat);
-                        Env.GetComponent<Enviroment>().UpgradeHeightAfterCall();
+                        Env.UpgradeHeightAfterCall();
 
                         StatisticsUpdate();
 
@@ -577,8 +577,8 @@ namespace TimeDatumRequest
                         // The sun and cloud updates run after every weather field, sunrise and
                         // sunset included, has been assigned, so they read the values for this
                         // hour.
-                        DayNight.GetComponent<DayNight>().ChangeSunSettingsUpdate();
-                        Env.GetComponent<Enviroment>().UpgradeVolumetricClouds();
+                        DayNight.ChangeSunSettingsUpdate();
+                        Env.UpgradeVolumetricClouds();
                         StatisticsUpdate();
                     }
                     else if (www.responseCode == 400)

@@ -300,7 +300,7 @@ namespace TimeDatumRequest
                         stavValue = float.Parse(telemetryResponse.stav[0].value, System.Globalization.CultureInfo.InvariantCulture);
 
                         // Aktualizace okamžité (výšky a složistosti depth objektu -> zlepšuje chod pokud je zvolen pozdější termín hodiny z velkými výškami a objemem mraků.
-                        Env.gameObject.GetComponent<Env.Enviroment>().UpgradeHeightAfterCall(); 
+                        Env.UpgradeHeightAfterCall(); 
                     }
                 }
                 catch (ArgumentOutOfRangeException)
@@ -363,10 +363,10 @@ namespace TimeDatumRequest
 
                         // The sun is updated only after both times parsed. A missing sunrise or
                         // sunset sample skips this step and the cloud update.
-                        DayNight.GetComponent<Sun.DayNight>().ChangeSunSettingsUpdate();
+                        DayNight.ChangeSunSettingsUpdate();
                         #endregion
 
-                        Env.gameObject.GetComponent<Env.Enviroment>().UpgradeVolumetricClouds();
+                        Env.UpgradeVolumetricClouds();
                     }
                 }
                 catch (ArgumentOutOfRangeException)
