@@ -379,9 +379,7 @@ namespace Env
                 CloudsCoverage = TimeDatumRequest_data.CloudsCoverage;
                 Rain = TimeDatumRequest_data.Rain;
                 Snow = TimeDatumRequest_data.Snow;
-                // Uses a non-short-circuit &. Both sides are plain comparisons, so the result
-                // matches &&.
-                if ((CloudsCoverage == 0f) & (Rain == 0f))
+                if (CloudsCoverage == 0f && Rain == 0f)
                 {
                     MaxLux = 45000f;
                     MinLux = 8000f;

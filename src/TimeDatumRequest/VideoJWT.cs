@@ -200,15 +200,13 @@ namespace TimeDatumRequest
                 }
                 else if (!checkJWT)
                 {
-                    {
-                        checkJWT = true;
+                    checkJWT = true;
 
-                        JWT_Token = accessToken;
-                        // Spuštění korutiny a vyvolání GET požadavků
-                        yield return StartCoroutine(GetDataFromSenzor1());
-                        StartCoroutine(GetDataFromSenzor2());
-                        StartCoroutine(GetDataFromWeather());
-                    }
+                    JWT_Token = accessToken;
+                    // Spuštění korutiny a vyvolání GET požadavků
+                    yield return StartCoroutine(GetDataFromSenzor1());
+                    StartCoroutine(GetDataFromSenzor2());
+                    StartCoroutine(GetDataFromWeather());
                 }
             }
             else
